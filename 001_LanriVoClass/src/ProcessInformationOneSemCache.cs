@@ -62,6 +62,7 @@ namespace LanriVo.Class
 
             try
             {
+                UpdateCommandLineCache();
                 LoadMemoriaInstalada();
 
                 // Get all processes efficiently

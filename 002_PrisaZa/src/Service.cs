@@ -6,7 +6,7 @@ using System.Runtime.Serialization.Json;
 namespace PrisaZa
 {
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Multiple)]
-    public class Service : IService
+    public class Service : IService, IServiceMonitorView
     {
         #region Valida Usuário e conta do ManagerOne
         public bool CheckRemoteInUse(int idcadcliente, int idcadusuario, string userManagerSsid)
@@ -93,6 +93,43 @@ namespace PrisaZa
                 Console.WriteLine("Service StartUserManager Error: " + e.StackTrace);
                 ServiceGlobal.listaErrosService.Add("Service StartUserManager Error: " + e.Message + " trace: " + e.StackTrace);
             }
+        }
+
+        // StartUser: o computador registra o seu canal de retorno (SendComando, SendPulso) após validar os dados no banco.
+        public void StartUser(int idcadcliente, int idcadusuario, string assinatura, string senha, string email_cliente)
+        {
+            CadUsuarioLista cadUsuarioServer = ValidaUsuarioLista(idcadcliente, idcadusuario, assinatura, senha, email_cliente);
+            if (cadUsuarioServer != null) cadUsuarioServer.callback = OperationContext.Current.GetCallbackChannel<IReceiveService>();
+        }
+
+        // StartUserMonitorView: o visualizador do computador registra o canal que recebe SendComandoRemoto.
+        public void StartUserMonitorView(int idcadcliente, int idcadusuario, string assinatura, string senha, string email_cliente)
+        {
+            CadUsuarioLista cadUsuarioServer = ValidaUsuarioLista(idcadcliente, idcadusuario, assinatura, senha, email_cliente);
+            if (cadUsuarioServer != null) cadUsuarioServer.CallbackRemoto = OperationContext.Current.GetCallbackChannel<IReceiveIServiceMonitorView>();
+        }
+
+        private CadUsuarioLista ValidaUsuarioLista(int idcadcliente, int idcadusuario, string assinatura, string senha, string email_cliente)
+        {
+            try
+            {
+                if (ServiceGlobal.listClienteContrato.ContainsKey(idcadcliente))
+                {
+                    CadClienteContrato cadClienteContratoServer = ServiceGlobal.listClienteContrato[idcadcliente];
+                    if (cadClienteContratoServer != null && cadClienteContratoServer.listaUsuariosDic.ContainsKey(idcadusuario)
+                        && ValidaDadosUsuarioBanco(cadClienteContratoServer.database, idcadusuario, assinatura, senha, idcadcliente, email_cliente, false) != null)
+                    {
+                        return cadClienteContratoServer.listaUsuariosDic[idcadusuario];
+                    }
+                }
+                ServiceGlobal.listaErrosService.Add("Service ValidaUsuarioLista computador não validado: " + idcadusuario);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Service ValidaUsuarioLista Error: " + e.Message);
+                ServiceGlobal.listaErrosService.Add("Service ValidaUsuarioLista Error: " + e.Message + " trace: " + e.StackTrace);
+            }
+            return null;
         }
 
         // Valida os dados do usuário no banco de dados:

@@ -12,7 +12,7 @@ namespace PrisaZa
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public partial class ServiceGlobal : IServiceGlobal
     {
-        private string versaoOne = "0"; // Controle Atualização Service
+        private static string versaoOne = "0"; // Controle Atualização Service
         private int versaoManager = 1110; // Controle Atualização Manager
 
 
@@ -1607,6 +1607,7 @@ namespace PrisaZa
                     {             
                         if (!cliente_aux.listaUsuariosDic.ContainsKey(newUser_aux.id))
                         {
+                            newUser_aux.database = cliente_aux.database;
                             cliente_aux.listaUsuariosDic.Add(newUser_aux.id, newUser_aux);
                         }
                     }
@@ -1674,7 +1675,7 @@ namespace PrisaZa
 
     public partial class ServiceGlobal
     {
-        private bool setouVersoes = false;
+        private static bool setouVersoes = false;
 
         // Seta versão das aplicações para controle de Versões.
         public void SetNumeroVersao(string versaoOneAux)
