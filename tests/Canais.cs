@@ -1,26 +1,37 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.ServiceModel;
+using System.Threading;
 using PrisaZa;
+using System.Linq;
 
 namespace Tests
 {
     // Retornos recebidos por um cliente WCF de teste (manager, agente ou visualizador).
     public class Retornos : IReceiveService, IReceiveServiceGlobal, IReceiveIServiceMonitorView
     {
-        private readonly BlockingCollection<KeyValuePair<string, object[]>> chamadas = new BlockingCollection<KeyValuePair<string, object[]>>();
+        private readonly List<KeyValuePair<string, object[]>> chamadas = new List<KeyValuePair<string, object[]>>();
 
-        private void R(string nome, params object[] args) => chamadas.Add(new KeyValuePair<string, object[]>(nome, args));
+        private void R(string nome, params object[] args)
+        {
+            lock (chamadas) { chamadas.Add(new KeyValuePair<string, object[]>(nome, args)); Monitor.PulseAll(chamadas); }
+        }
 
-        // Espera o próximo retorno com esse nome; null se não chegar no tempo.
+        // Tira o primeiro retorno com esse nome, esperando até ms; null se não chegar.
         public object[] Espera(string nome, int ms = 5000)
         {
             DateTime fim = DateTime.Now.AddMilliseconds(ms);
-            while (chamadas.TryTake(out var chamada, Math.Max(0, (int)(fim - DateTime.Now).TotalMilliseconds)))
-                if (chamada.Key == nome) return chamada.Value;
-            return null;
+            lock (chamadas)
+            {
+                while (true)
+                {
+                    int i = chamadas.FindIndex(c => c.Key == nome);
+                    if (i >= 0) { object[] args = chamadas[i].Value; chamadas.RemoveAt(i); return args; }
+                    int resta = (int)(fim - DateTime.Now).TotalMilliseconds;
+                    if (resta <= 0 || !Monitor.Wait(chamadas, resta) && DateTime.Now >= fim) return null;
+                }
+            }
         }
 
         public T Espera<T>(string nome, int indice = 0) => (T)(Espera(nome) ?? throw new TimeoutException(nome))[indice];
@@ -77,5 +88,39 @@ namespace Tests
             _ = servidor.Value;
             return new DuplexChannelFactory<T>(new InstanceContext(retornos), Program.CriaBinding(), new EndpointAddress(ConfigurationManager.AppSettings[chave])).CreateChannel();
         }
+    }
+}
+
+namespace Tests
+{
+    // Logins da semente (002_PrisaZa/banco/miviTro.sql).
+    public static class Sessao
+    {
+        public const string Email = "contato@cliente-um.example", SenhaContrato = "senha-contrato", Banco = "mivitro_cliente1";
+        public const int Contrato = 1, Admin = 1, Pc = 100;
+        public const string AssinaturaPc = "assinatura-pc-exemplo", SenhaPc = "senha-pc";
+
+        public static IService Manager(Retornos r, string ssid = "ssid-teste")
+        {
+            IService service = Canais.Abre<IService>(r, "enderecoService");
+            service.StartUserManager(Admin, "admin", "senha-admin", Contrato, Email, SenhaContrato, ssid);
+            return service;
+        }
+
+        public static IServiceGlobal Agente(Retornos r, string versao = "1.0.0")
+        {
+            IServiceGlobal global = Canais.Abre<IServiceGlobal>(r, "enderecoServiceGlobal");
+            global.StartUser(Contrato, Pc, AssinaturaPc, versao, true, "teste");
+            return global;
+        }
+
+        public static T NoBanco<T>(System.Func<ConexaoBanco, T> consulta)
+        {
+            ConexaoBanco banco = new ConexaoBanco();
+            Xunit.Assert.True(banco.conecta(Banco));
+            try { return consulta(banco); } finally { banco.fechar_conexao(); }
+        }
+
+        public static CadUsuarioLista Pc100 => ServiceGlobal.listClienteContrato[Contrato].listaUsuariosDic[Pc];
     }
 }

@@ -25,7 +25,9 @@ namespace PrisaZa
                     Server = ConfigurationManager.AppSettings["servidorBanco"],
                     UserID = ConfigurationManager.AppSettings["usuarioBanco"],
                     Password = ConfigurationManager.AppSettings["senhaBanco"],
-                    Database = database
+                    Database = database,
+                    // Cada comando grava sozinho: a conexão não entra na transação do ambiente (o WCF do Mono abre uma).
+                    AutoEnlist = false
                 };
                 conexao = new MySqlConnection(builder.ConnectionString);
                 conexao.Open();

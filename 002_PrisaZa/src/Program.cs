@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.Threading;
 
 namespace PrisaZa
@@ -64,6 +65,8 @@ namespace PrisaZa
                 host.AddServiceEndpoint((Type)contratosEChaves[i], CriaBinding(), endereco);
                 Console.WriteLine("PrisaZa ouvindo " + ((Type)contratosEChaves[i]).Name + " em " + endereco);
             }
+            // Um computador ou manager mantém uma sessão aberta em cada serviço: sem limite de sessões.
+            host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = int.MaxValue, MaxConcurrentCalls = int.MaxValue, MaxConcurrentInstances = int.MaxValue });
             host.Open();
         }
     }
