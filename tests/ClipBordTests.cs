@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.ServiceModel;
+using System.Threading;
+using BraveZa.Class;
+using BraveZa.ClassClipBord;
+using PrisaZa;
+using RemotoHost;
+using Xunit;
+
+namespace Tests
+{
+    // Download do file-drop contra o stand-in do computador remoto (precisa de DISPLAY: Xvfb na CI).
+    [Collection("ClipBord")]
+    public class ClipBordTests
+    {
+        private static readonly Lazy<ServiceHost> remoto = new Lazy<ServiceHost>(() => ServiceRemotoHost.Abre(ServiceRemotoHost.EnderecoPadrao));
+        private readonly string origem = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "origem-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string destino = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "destino-" + Guid.NewGuid().ToString("N"))).FullName;
+
+        private OneUpWatcherClipBord Inicia()
+        {
+            _ = remoto.Value;
+            CallbackServerRemoto callback = new CallbackServerRemoto();
+            callback.onViewerClient = new DuplexChannelFactory<IServiceRemoto>(new InstanceContext(callback), Program.CriaBinding(), new EndpointAddress(ServiceRemotoHost.EnderecoPadrao)).CreateChannel();
+            OneUpWatcherClipBord watcher = new OneUpWatcherClipBord();
+            watcher.StartMonitoring(new CadClienteOne { id = 100, idcliente = 1 }, callback);
+            watcher.StartWatching(destino);
+            // A janela de progresso é criada em segundo plano; o agente real a tem pronta muito antes do colar.
+            Assert.True(Espera(() => typeof(OneUpWatcherClipBord).GetField("progressDialog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(watcher) != null));
+            return watcher;
+        }
+
+        private string Arquivo(string nome, int tamanho)
+        {
+            byte[] dados = new byte[tamanho];
+            new Random(tamanho).NextBytes(dados);
+            string caminho = Path.Combine(origem, nome);
+            File.WriteAllBytes(caminho, dados);
+            return caminho;
+        }
+
+        private static DadosClipBordFileDrop Item(string caminho, string nome = null, long? tamanho = null) =>
+            new DadosClipBordFileDrop { NomeItem = nome ?? Path.GetFileName(caminho), PathFullArquivo = caminho, TamanhoArquivo = tamanho ?? new FileInfo(caminho).Length };
+
+        private void Cola() => File.Create(Path.Combine(destino, "MiviTroFile.tmp")).Dispose();
+
+        private bool Copiado(string caminho)
+        {
+            try { return File.ReadAllBytes(Path.Combine(destino, Path.GetFileName(caminho))).SequenceEqual(File.ReadAllBytes(caminho)); }
+            catch (IOException) { return false; }
+        }
+
+        private static bool Espera(Func<bool> condicao)
+        {
+            for (int i = 0; i < 150 && !condicao(); i++) Thread.Sleep(100);
+            return condicao();
+        }
+
+        [Fact]
+        public void Arquivos_colados_chegam_iguais_ao_remoto()
+        {
+            string grande = Arquivo("grande.bin", 200 * 1024), pequeno = Arquivo("pequeno.txt", 10);
+            OneUpWatcherClipBord watcher = Inicia();
+            watcher.PreparaListaPathFileDropHost(new List<DadosClipBordFileDrop> { Item(grande), Item(pequeno) });
+            Cola();
+            Assert.True(Espera(() => Copiado(grande) && Copiado(pequeno)));
+            Assert.False(File.Exists(Path.Combine(destino, "MiviTroFile.tmp")));
+            watcher.StopAplicacaoTotal();
+        }
+
+        [Fact]
+        public void Hash_diferente_deixa_o_arquivo_OneFail()
+        {
+            // A lista diz 64 KB mas o arquivo cresceu: o recebido não confere com o SHA-256 do remoto.
+            string arquivo = Arquivo("cresceu.bin", 150 * 1024);
+            OneUpWatcherClipBord watcher = Inicia();
+            watcher.PreparaListaPathFileDropHost(new List<DadosClipBordFileDrop> { Item(arquivo, tamanho: 64 * 1024) });
+            Cola();
+            Assert.True(Espera(() => File.Exists(Path.Combine(destino, "cresceu.bin_OneFail"))));
+            Assert.False(File.Exists(Path.Combine(destino, "cresceu.bin")));
+            watcher.StopAplicacaoTotal();
+        }
+
+        [Fact]
+        public void So_o_marcador_dispara_e_nome_fora_da_pasta_e_ignorado()
+        {
+            string arquivo = Arquivo("dentro.txt", 20);
+            OneUpWatcherClipBord watcher = Inicia();
+            watcher.PreparaListaPathFileDropHost(new List<DadosClipBordFileDrop> { Item(arquivo, "../fora-" + Path.GetFileName(destino) + ".txt"), Item(arquivo) });
+            File.WriteAllText(Path.Combine(destino, "outro.tmp"), "x");
+            Thread.Sleep(1500);
+            Assert.False(File.Exists(Path.Combine(destino, "dentro.txt")));
+            Cola();
+            Assert.True(Espera(() => Copiado(arquivo)));
+            Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "fora-" + Path.GetFileName(destino) + ".txt")));
+            watcher.StopAplicacaoTotal();
+        }
+    }
+}
