@@ -17,7 +17,9 @@ namespace Tests
     [Collection("ClipBord")]
     public class ClipBordTests
     {
-        private static readonly Lazy<ServiceHost> remoto = new Lazy<ServiceHost>(() => ServiceRemotoHost.Abre(ServiceRemotoHost.EnderecoPadrao));
+        // Porta própria, para não colidir com um RemotoHost do exemplo que esteja de pé.
+        private const string Endereco = "net.tcp://localhost:8751/BraveZa/ServiceRemoto";
+        private static readonly Lazy<ServiceHost> remoto = new Lazy<ServiceHost>(() => ServiceRemotoHost.Abre(Endereco));
         private readonly string origem = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "origem-" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly string destino = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "destino-" + Guid.NewGuid().ToString("N"))).FullName;
 
@@ -25,7 +27,7 @@ namespace Tests
         {
             _ = remoto.Value;
             CallbackServerRemoto callback = new CallbackServerRemoto();
-            callback.onViewerClient = new DuplexChannelFactory<IServiceRemoto>(new InstanceContext(callback), Program.CriaBinding(), new EndpointAddress(ServiceRemotoHost.EnderecoPadrao)).CreateChannel();
+            callback.onViewerClient = new DuplexChannelFactory<IServiceRemoto>(new InstanceContext(callback), Program.CriaBinding(), new EndpointAddress(Endereco)).CreateChannel();
             OneUpWatcherClipBord watcher = new OneUpWatcherClipBord();
             watcher.StartMonitoring(new CadClienteOne { id = 100, idcliente = 1 }, callback);
             watcher.StartWatching(destino);

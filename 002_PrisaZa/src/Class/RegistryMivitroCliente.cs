@@ -438,8 +438,9 @@ namespace PrisaZa.Class
                     if (regOne != null)
                     {
                         // Integers are stored as String-kind values, for example id 42 becomes
-                        // "42", and are read back with Convert.ToInt32.
-                        if (cadClienteOne.id > 0) regOne.SetValue("id", cadClienteOne.id, RegistryValueKind.String);
+                        // "42", and are read back with Convert.ToInt32. The text is made here because
+                        // Mono's registry refuses a non-string value with the String kind.
+                        if (cadClienteOne.id > 0) regOne.SetValue("id", cadClienteOne.id.ToString(), RegistryValueKind.String);
                         if (!string.IsNullOrEmpty(cadClienteOne.assinatura)) regOne.SetValue("assinatura", cadClienteOne.assinatura, RegistryValueKind.String);
                         if (!string.IsNullOrEmpty(cadClienteOne.descricao)) regOne.SetValue("descricao", cadClienteOne.descricao, RegistryValueKind.String);
                         if (!string.IsNullOrEmpty(cadClienteOne.nome)) regOne.SetValue("nome", cadClienteOne.nome, RegistryValueKind.String);
@@ -448,7 +449,7 @@ namespace PrisaZa.Class
                         if (!string.IsNullOrEmpty(cadClienteOne.senha) && !string.IsNullOrEmpty(senhaCrypt)) regOne.SetValue("senha", senhaCrypt, RegistryValueKind.String);
                         if (!string.IsNullOrEmpty(cadClienteOne.grupo)) regOne.SetValue("grupo", cadClienteOne.grupo, RegistryValueKind.String);
                         if (!string.IsNullOrEmpty(cadClienteOne.emailcliente)) regOne.SetValue("emailcliente", cadClienteOne.emailcliente, RegistryValueKind.String);
-                        if (cadClienteOne.idcliente > 0) regOne.SetValue("idcliente", cadClienteOne.idcliente, RegistryValueKind.String);
+                        if (cadClienteOne.idcliente > 0) regOne.SetValue("idcliente", cadClienteOne.idcliente.ToString(), RegistryValueKind.String);
                         if (!string.IsNullOrEmpty(cadClienteOne.datainstalacao)) regOne.SetValue("datainstalacao", cadClienteOne.datainstalacao, RegistryValueKind.String);
 
                         regOne.Close();
@@ -465,8 +466,8 @@ namespace PrisaZa.Class
                     {
                         // Both flags are always written, even when unset, as "True" or "False"
                         // strings from bool.ToString.
-                        regConfigura.SetValue("viewtela", cadClienteOne.viewtela, RegistryValueKind.String);
-                        regConfigura.SetValue("remototela", cadClienteOne.remototela, RegistryValueKind.String);
+                        regConfigura.SetValue("viewtela", cadClienteOne.viewtela.ToString(), RegistryValueKind.String);
+                        regConfigura.SetValue("remototela", cadClienteOne.remototela.ToString(), RegistryValueKind.String);
                         regConfigura.Close();
                     }
                 }
