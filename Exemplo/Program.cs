@@ -100,9 +100,15 @@ namespace Exemplo
             watcher.PreparaListaPathFileDropHost(arquivos.Select((a, i) => new DadosClipBordFileDrop { IdItem = i, NomeItem = Path.GetFileName(a), PathFullArquivo = a, TamanhoArquivo = new FileInfo(a).Length, QuantidadeCountLista = arquivos.Count }).ToList());
             Thread.Sleep(2000);
 
+            List<string> destinos = arquivos.Select(a => Path.Combine(Path.GetFullPath(pastaDestino), Path.GetFileName(a))).ToList();
+            bool existiam = destinos.Any(File.Exists);
             Console.WriteLine("Colando o marcador MiviTroFile.tmp em " + pastaDestino);
             File.Create(Path.Combine(pastaDestino, "MiviTroFile.tmp")).Dispose();
-            List<string> destinos = arquivos.Select(a => Path.Combine(Path.GetFullPath(pastaDestino), Path.GetFileName(a))).ToList();
+            if (existiam)
+            {
+                Console.WriteLine("Há arquivos com o mesmo nome no destino: responda na janela de substituição e tecle Enter.");
+                Console.ReadLine();
+            }
             for (int i = 0; i < 600 && !destinos.All(d => Conferido(d, arquivos[destinos.IndexOf(d)])); i++) Thread.Sleep(100);
             Thread.Sleep(2000);
             foreach (string d in destinos)
