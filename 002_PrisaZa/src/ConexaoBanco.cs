@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using MySqlConnector;
@@ -50,8 +51,7 @@ namespace PrisaZa
         #region Contratos (banco miviTro)
         public CadClienteContrato ValidaClienteBanco(string email, string senha)
         {
-            List<CadClienteContrato> lista = Consulta("SELECT * FROM cadcliente WHERE email = @email AND senha = @senha AND habilitado = 1", LeCliente, "@email", email, "@senha", senha);
-            return lista.Count > 0 ? lista[0] : null;
+            return Consulta("SELECT * FROM cadcliente WHERE email = @email AND senha = @senha AND habilitado = 1", LeCliente, "@email", email, "@senha", senha).FirstOrDefault();
         }
 
         public CadClienteContrato ValidaClienteManager(string email_cliente, string senha_cliente)
@@ -68,9 +68,8 @@ namespace PrisaZa
         #region Computadores
         public CadUsuarioServer ValidaUsuario(int idcadusuario, string assinatura, string senha, int idcadcliente, string email_cliente)
         {
-            List<CadUsuarioServer> lista = Consulta("SELECT * FROM cadusuario WHERE id = @id AND assinatura = @assinatura AND senha = @senha AND idcliente = @idcliente AND emailcliente = @email AND habilitado = 1",
-                LeUsuario<CadUsuarioServer>, "@id", idcadusuario, "@assinatura", assinatura, "@senha", senha, "@idcliente", idcadcliente, "@email", email_cliente);
-            return lista.Count > 0 ? lista[0] : null;
+            return Consulta("SELECT * FROM cadusuario WHERE id = @id AND assinatura = @assinatura AND senha = @senha AND idcliente = @idcliente AND emailcliente = @email AND habilitado = 1",
+                LeUsuario<CadUsuarioServer>, "@id", idcadusuario, "@assinatura", assinatura, "@senha", senha, "@idcliente", idcadcliente, "@email", email_cliente).FirstOrDefault();
         }
 
         // Grava o computador e devolve a linha gravada, para o chamador conferir os dados.
@@ -82,8 +81,7 @@ namespace PrisaZa
                 "@id_cadgrupo", cadUsuario.id_cadgrupo, "@tipo_adm", cadUsuario.tipo_adm, "@datainstalacao", cadUsuario.datainstalacao, "@idcliente", cadUsuario.idcliente,
                 "@emailcliente", cadUsuario.emailcliente, "@senhacliente", cadUsuario.senhacliente, "@versao", cadUsuario.versao, "@ippublico", cadUsuario.ippublico);
             if (id <= 0) return null;
-            List<CadUsuarioServer> lista = Consulta("SELECT * FROM cadusuario WHERE id = @id", LeUsuario<CadUsuarioServer>, "@id", id);
-            return lista.Count > 0 ? lista[0] : null;
+            return Consulta("SELECT * FROM cadusuario WHERE id = @id", LeUsuario<CadUsuarioServer>, "@id", id).FirstOrDefault();
         }
 
         public bool UpdateCadUsuario(int idcadusuario, string descricao, bool habilitado)
@@ -129,9 +127,8 @@ namespace PrisaZa
         #region Managers
         public CadUsuarioManager ValidaUsuarioManager(string nome_usuario, string senha, string email_cliente, string senha_cliente)
         {
-            List<CadUsuarioManager> lista = Consulta("SELECT * FROM cadusuariomanager WHERE nome = @nome AND senha = @senha AND email_cliente = @email AND senha_cliente = @senhacliente",
-                LeManager<CadUsuarioManager>, "@nome", nome_usuario, "@senha", senha, "@email", email_cliente, "@senhacliente", senha_cliente);
-            return lista.Count > 0 ? lista[0] : null;
+            return Consulta("SELECT * FROM cadusuariomanager WHERE nome = @nome AND senha = @senha AND email_cliente = @email AND senha_cliente = @senhacliente",
+                LeManager<CadUsuarioManager>, "@nome", nome_usuario, "@senha", senha, "@email", email_cliente, "@senhacliente", senha_cliente).FirstOrDefault();
         }
 
         public List<CadUsuarioManager> GetListaUsuarioManager()
@@ -153,8 +150,7 @@ namespace PrisaZa
                 id = Insere("INSERT INTO cadusuariomanager SET nome = @nome, idcliente = @idcliente, email_cliente = @email, senha_cliente = @senhacliente, data_cadastro = @data, " + campos, valores);
             else if (Executa("UPDATE cadusuariomanager SET " + campos + " WHERE id = @id", valores) <= 0)
                 return null;
-            List<CadUsuarioManagerSemCallback> lista = Consulta("SELECT * FROM cadusuariomanager WHERE id = @id", LeManager<CadUsuarioManagerSemCallback>, "@id", id);
-            return lista.Count > 0 ? lista[0] : null;
+            return Consulta("SELECT * FROM cadusuariomanager WHERE id = @id", LeManager<CadUsuarioManagerSemCallback>, "@id", id).FirstOrDefault();
         }
         #endregion
 
@@ -172,8 +168,7 @@ namespace PrisaZa
                     "@idcadusuario", cadLembrete.idcadusuario, "@lembrete", cadLembrete.lembrete, "@data", cadLembrete.data_lembrete, "@manager", nomeCadusuarioManager);
             else if (Executa("UPDATE cadlembrete SET lembrete = @lembrete, data_lembrete = @data, usuario_manager = @manager WHERE id = @id",
                 "@lembrete", cadLembrete.lembrete, "@data", cadLembrete.data_lembrete, "@manager", nomeCadusuarioManager, "@id", id) <= 0) return null;
-            List<CadLembrete> lista = Consulta("SELECT * FROM cadlembrete WHERE id = @id", LeLembrete, "@id", id);
-            return lista.Count > 0 ? lista[0] : null;
+            return Consulta("SELECT * FROM cadlembrete WHERE id = @id", LeLembrete, "@id", id).FirstOrDefault();
         }
 
         public List<CadLembrete> GetListaCadLembrete(int idcadusuario)
@@ -189,8 +184,7 @@ namespace PrisaZa
                     "@idcadusuario", cadNotas.idcadusuario, "@nota", cadNotas.nota, "@manager", nomeCadusuarioManager, "@data", DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss"));
             else if (Executa("UPDATE cadnotas SET nota = @nota, usuario_manager = @manager WHERE id = @id", "@nota", cadNotas.nota, "@manager", nomeCadusuarioManager, "@id", id) <= 0)
                 return null;
-            List<CadNotas> lista = Consulta("SELECT * FROM cadnotas WHERE id = @id", LeNotas, "@id", id);
-            return lista.Count > 0 ? lista[0] : null;
+            return Consulta("SELECT * FROM cadnotas WHERE id = @id", LeNotas, "@id", id).FirstOrDefault();
         }
 
         public List<CadNotas> GetListaCadNotas(int idcadusuario)
@@ -205,8 +199,7 @@ namespace PrisaZa
                 id = Insere("INSERT INTO cadgrupo (nome, usuario_manager) VALUES (@nome, @manager)", "@nome", cadGrupo.nome, "@manager", nomeCadusuarioManager);
             else if (Executa("UPDATE cadgrupo SET nome = @nome, usuario_manager = @manager WHERE id = @id", "@nome", cadGrupo.nome, "@manager", nomeCadusuarioManager, "@id", id) <= 0)
                 return null;
-            List<CadGrupo> lista = Consulta("SELECT * FROM cadgrupo WHERE id = @id", LeGrupo, "@id", id);
-            return lista.Count > 0 ? lista[0] : null;
+            return Consulta("SELECT * FROM cadgrupo WHERE id = @id", LeGrupo, "@id", id).FirstOrDefault();
         }
 
         public List<CadGrupo> GetListaCadGrupoDB()
@@ -225,13 +218,12 @@ namespace PrisaZa
                 serializer.WriteObject(stream, util);
                 Executa("INSERT INTO cadinformacaoutil (idcadusuario, dados) VALUES (@id, @dados) ON DUPLICATE KEY UPDATE dados = @dados", "@id", util.idcadusuario, "@dados", Encoding.UTF8.GetString(stream.ToArray()));
             }
-            List<int> ids = Consulta("SELECT id FROM cadinformacaoutil WHERE idcadusuario = @id", r => r.GetInt32(0), "@id", util.idcadusuario);
-            return ids.Count > 0 ? ids[0] : 0;
+            return Consulta("SELECT id FROM cadinformacaoutil WHERE idcadusuario = @id", r => r.GetInt32(0), "@id", util.idcadusuario).FirstOrDefault();
         }
 
         public Util GetCadInformacaoUtil(int idcadusuario)
         {
-            List<Util> lista = Consulta("SELECT id, dados FROM cadinformacaoutil WHERE idcadusuario = @id", r =>
+            return Consulta("SELECT id, dados FROM cadinformacaoutil WHERE idcadusuario = @id", r =>
             {
                 using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(r.GetString(1))))
                 {
@@ -239,8 +231,7 @@ namespace PrisaZa
                     util.id = r.GetInt32(0);
                     return util;
                 }
-            }, "@id", idcadusuario);
-            return lista.Count > 0 ? lista[0] : null;
+            }, "@id", idcadusuario).FirstOrDefault();
         }
         #endregion
 
