@@ -67,7 +67,8 @@ namespace Tests
             CadUsuarioServer gravado = r.Espera<CadUsuarioServer>("InsertUsuarioReturn");
             Assert.True(gravado.id > 0);
             Assert.Equal(assinatura, gravado.assinatura);
-            Assert.True(ServiceGlobal.listClienteContrato[Contrato].listaUsuariosDic.ContainsKey(gravado.id));
+            // O novo computador já grava no banco do contrato (Util, data online) sem reiniciar o servidor.
+            Assert.Equal(Banco, ServiceGlobal.listClienteContrato[Contrato].listaUsuariosDic[gravado.id].database);
 
             novo.id = gravado.id;
             service.InsertUsuario(Contrato, Banco, novo);
