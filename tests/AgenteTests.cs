@@ -35,15 +35,14 @@ namespace Tests
         [Fact]
         public void Cpu_de_processo_ocupado_fica_entre_0_e_100()
         {
-            // O dd é neto do teste: o Mono só lê a CPU de quem não é seu filho direto. O timeout o encerra.
-            using (Process.Start("timeout", "5 dd if=/dev/zero of=/dev/null bs=4097"))
-            {
-                ProcessInformationOneSemCache processos = new ProcessInformationOneSemCache();
-                processos.ListaProcessosUltra();
-                Thread.Sleep(1500);
-                ProcessUtil p = processos.ListaProcessosUltra().Single(x => x.name == "dd");
-                Assert.InRange(p.cpuInt, 10, 100);
-            }
+            // O próprio processo de teste fica ocupado: uma thread gira entre as duas medições.
+            int pid = Process.GetCurrentProcess().Id;
+            ProcessInformationOneSemCache processos = new ProcessInformationOneSemCache();
+            processos.ListaProcessosUltra();
+            DateTime fim = DateTime.Now.AddMilliseconds(1500);
+            new Thread(() => { while (DateTime.Now < fim) { } }).Start();
+            Thread.Sleep(1600);
+            Assert.InRange(processos.ListaProcessosUltra().Single(x => x.pidInt == pid).cpuInt, 10, 100);
         }
 
         [Fact]
