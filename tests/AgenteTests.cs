@@ -64,7 +64,7 @@ namespace Tests
             ServicesUtil parado = new ServicesUtil { Name = "cron", StartMode = "Auto", State = "Stopped" };
             Assert.False(comparer.Equals(rodando, parado));
             Assert.False(comparer.Equals(rodando, null));
-            Assert.Equal(new[] { parado }, new[] { parado }.Except(new[] { rodando }, comparer));
+            Assert.Same(parado, new[] { parado }.Except(new[] { rodando }, comparer).Single());
         }
     }
 
