@@ -109,17 +109,19 @@ namespace Exemplo
                 Console.WriteLine("Há arquivos com o mesmo nome no destino: responda na janela de substituição e tecle Enter.");
                 Console.ReadLine();
             }
-            for (int i = 0; i < 600 && !destinos.All(d => Conferido(d, arquivos[destinos.IndexOf(d)])); i++) Thread.Sleep(100);
+            Func<int, bool> conferido = i => Conferido(destinos[i], arquivos[i]);
+            for (int i = 0; i < 600 && !Enumerable.Range(0, destinos.Count).All(conferido); i++) Thread.Sleep(100);
             Thread.Sleep(2000);
-            foreach (string d in destinos)
-                Console.WriteLine((Conferido(d, arquivos[destinos.IndexOf(d)]) ? "OK (SHA-256 confere) " : "FALHOU ") + d);
+            List<bool> resultado = Enumerable.Range(0, destinos.Count).Select(conferido).ToList();
+            for (int i = 0; i < destinos.Count; i++)
+                Console.WriteLine((resultado[i] ? "OK (SHA-256 confere) " : "FALHOU ") + destinos[i]);
 
             Thread leitura = new Thread(() => Console.WriteLine("Clipboard (FileDrop): " + string.Join(", ", System.Windows.Forms.Clipboard.GetDataObject()?.GetData(System.Windows.Forms.DataFormats.FileDrop) as string[] ?? new string[0])));
             leitura.SetApartmentState(ApartmentState.STA);
             leitura.Start();
             leitura.Join();
             watcher.StopAplicacaoTotal();
-            return destinos.All(d => Conferido(d, arquivos[destinos.IndexOf(d)])) ? 0 : 2;
+            return resultado.All(ok => ok) ? 0 : 2;
         }
 
         static bool Conferido(string destino, string origem)

@@ -4,7 +4,6 @@ using System.Configuration;
 using System.ServiceModel;
 using System.Threading;
 using PrisaZa;
-using System.Linq;
 
 namespace Tests
 {
