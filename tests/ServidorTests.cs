@@ -276,7 +276,8 @@ namespace Tests
         {
             Retornos ra = new Retornos();
             IServiceGlobal agente = Agente(ra);
-            Assert.Contains(agente.GetListaLogGlobalTabInternoLog("login"), l => l.Contains("ServiceGlobal Start Id: " + Pc));
+            IServiceGlobal manager = Canais.Abre<IServiceGlobal>(new Retornos(), "enderecoServiceGlobal");
+            Assert.Contains(manager.GetListaLogGlobalTabInternoLog("login"), l => l.Contains("ServiceGlobal Start Id: " + Pc));
             Canais.Abre<IService>(ra, "enderecoService").ValidaDadosCliente("ninguem@example.com", "x");
             ra.Espera("ValidaDadosClienteReturn");
             Assert.Contains(agente.GetListaLogErros("service"), l => l.Contains("ninguem@example.com"));

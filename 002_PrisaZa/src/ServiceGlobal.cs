@@ -25,10 +25,10 @@ namespace PrisaZa
         public static List<string> listaErrosServiceTransfer = new List<string>();
         public static List<string> listaErrosConexaoBanco = new List<string>();
 
-        public List<string> listaGlobalLoginLog = new List<string>();
-        public List<string> listaGlobalUpdateLog = new List<string>();
-        public List<string> listaGlobalSetOffLog = new List<string>();
-        public List<string> listaGlobalPulsoLog = new List<string>();
+        public static List<string> listaGlobalLoginLog = new List<string>();
+        public static List<string> listaGlobalUpdateLog = new List<string>();
+        public static List<string> listaGlobalSetOffLog = new List<string>();
+        public static List<string> listaGlobalPulsoLog = new List<string>();
 
         #region Inicialização Cliente
         void IServiceGlobal.StartUser(int idcadcliente, int idcadusuario, string assinatura, string versao, bool registroGlobalRegedit ,string origem)
