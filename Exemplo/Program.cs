@@ -109,7 +109,8 @@ namespace Exemplo
                 Console.WriteLine("Há arquivos com o mesmo nome no destino: responda na janela de substituição e tecle Enter.");
                 Console.ReadLine();
             }
-            Func<int, bool> conferido = i => Conferido(destinos[i], arquivos[i]);
+            List<string> hashOrigem = arquivos.Select(UtilDiversos.CalculateSHA256).ToList();
+            Func<int, bool> conferido = i => Conferido(destinos[i], hashOrigem[i]);
             for (int i = 0; i < 600 && !Enumerable.Range(0, destinos.Count).All(conferido); i++) Thread.Sleep(100);
             Thread.Sleep(2000);
             List<bool> resultado = Enumerable.Range(0, destinos.Count).Select(conferido).ToList();
@@ -124,9 +125,9 @@ namespace Exemplo
             return resultado.All(ok => ok) ? 0 : 2;
         }
 
-        static bool Conferido(string destino, string origem)
+        static bool Conferido(string destino, string hashOrigem)
         {
-            try { return File.Exists(destino) && UtilDiversos.CalculateSHA256(destino) == UtilDiversos.CalculateSHA256(origem); }
+            try { return File.Exists(destino) && UtilDiversos.CalculateSHA256(destino) == hashOrigem; }
             catch (IOException) { return false; }
         }
     }
