@@ -107,6 +107,7 @@ namespace LanriVo.Class
                         {
                             LogError($"Process {proc?.Id} processing error", ex);
                         }
+                        finally { proc?.Dispose(); }
                     });
             }
             catch (Exception ex)
@@ -338,8 +339,8 @@ namespace LanriVo.Class
         {
             try
             {
-                Process process = Process.GetProcessById(pid);
-                return !process.HasExited;
+                using (Process process = Process.GetProcessById(pid))
+                    return !process.HasExited;
             }
             catch
             {

@@ -79,6 +79,7 @@ namespace LanriVo.Class
                     {
                         LogError($"Process {proc?.Id} processing error", ex);
                     }
+                    finally { proc?.Dispose(); }
                 });
             }
             catch (Exception ex)
@@ -117,6 +118,7 @@ namespace LanriVo.Class
                     // Try cache
                     _userCache.TryGetValue(pid, out processOwner);
                 }
+                else _userCache[pid] = processOwner;
                 if (string.IsNullOrEmpty(processOwner))
                 {
                     processOwner = "SYSTEM";
@@ -262,8 +264,8 @@ namespace LanriVo.Class
         {
             try
             {
-                var process = Process.GetProcessById(pid);
-                return !process.HasExited;
+                using (var process = Process.GetProcessById(pid))
+                    return !process.HasExited;
             }
             catch
             {

@@ -22,6 +22,8 @@ namespace LanriVo.Class
 
         public List<ServicesUtil> listaServicesUserPcAtual = new List<ServicesUtil>();
 
+        private readonly object listaLock = new object();
+
         /// <summary>
         /// The first full snapshot is taken on a separate thread so construction does not wait for
         /// the WMI query; until it finishes, both lists are empty.
@@ -54,41 +56,46 @@ namespace LanriVo.Class
         public List<ServicesUtil> ListaServicesInformationListaAtual(bool novaListaCompleta)
         {
             List<ServicesUtil> list;
-            // Reset first so the catch block never returns a list from an earlier call.
-            this.listaServicesUserPcAtual = new List<ServicesUtil>();
-            try
+            // One call at a time: the constructor's first snapshot and a caller's call would
+            // otherwise overwrite each other's current list and baseline.
+            lock (listaLock)
             {
-                this.listaServicesUserPcAtual = this.ListaServicesInformationIndividual();
-                if (novaListaCompleta || this.listaServicesUserPcAnterior == null || this.listaServicesUserPcAnterior != null && this.listaServicesUserPcAnterior.Count == 0)
+                // Reset first so the catch block never returns a list from an earlier call.
+                this.listaServicesUserPcAtual = new List<ServicesUtil>();
+                try
                 {
-                    // A copy, so the baseline and the returned list are separate lists sharing the
-                    // same items.
-                    this.listaServicesUserPcAnterior = new List<ServicesUtil>(this.listaServicesUserPcAtual);
-                    list = this.listaServicesUserPcAnterior;
+                    this.listaServicesUserPcAtual = this.ListaServicesInformationIndividual();
+                    if (novaListaCompleta || this.listaServicesUserPcAnterior == null || this.listaServicesUserPcAnterior != null && this.listaServicesUserPcAnterior.Count == 0)
+                    {
+                        // A copy, so the baseline and the returned list are separate lists sharing the
+                        // same items.
+                        this.listaServicesUserPcAnterior = new List<ServicesUtil>(this.listaServicesUserPcAtual);
+                        list = this.listaServicesUserPcAnterior;
+                    }
+                    else if (this.listaServicesUserPcAtual == null || this.listaServicesUserPcAtual.Count <= 0 || this.listaServicesUserPcAnterior == null || this.listaServicesUserPcAnterior.Count <= 0)
+                    {
+                        list = this.listaServicesUserPcAtual;
+                    }
+                    else
+                    {
+                        // Except keeps current entries that have no match in the baseline under
+                        // ServiceComparer. A service whose State goes from Stopped to Running comes
+                        // back once, with its new values. Except also drops duplicates among the
+                        // current entries.
+                        List<ServicesUtil> list1 = this.listaServicesUserPcAtual.Except<ServicesUtil>(this.listaServicesUserPcAnterior, new ServicesUtilCompara.ServiceComparer()).ToList<ServicesUtil>();
+                        // Advance the baseline only after the diff is taken, so the next call compares
+                        // against this snapshot.
+                        this.listaServicesUserPcAnterior = new List<ServicesUtil>(this.listaServicesUserPcAtual);
+                        Console.WriteLine("COMPARA DIFERENCA listaComparacao: " + list1.Count<ServicesUtil>());
+                        list = list1;
+                    }
                 }
-                else if (this.listaServicesUserPcAtual == null || this.listaServicesUserPcAtual.Count <= 0 || this.listaServicesUserPcAnterior == null || this.listaServicesUserPcAnterior.Count <= 0)
+                catch (Exception ex)
                 {
+                    Console.WriteLine("ConectaServices ServicesInformationOne - ListaServicesInformationCompara:" + ex.Message);
+                    File.AppendAllText(AppDomain.CurrentDomain.BaseDirectory + "\\LogConectaService.txt", "ConectaServices ServicesInformationOne ListaServicesInformationCompara Error: " + ex.Message + " - " + DateTime.Now.ToString() + Environment.NewLine);
                     list = this.listaServicesUserPcAtual;
                 }
-                else
-                {
-                    // Except keeps current entries that have no match in the baseline under
-                    // ServiceComparer. A service whose State goes from Stopped to Running comes
-                    // back once, with its new values. Except also drops duplicates among the
-                    // current entries.
-                    List<ServicesUtil> list1 = this.listaServicesUserPcAtual.Except<ServicesUtil>(this.listaServicesUserPcAnterior, new ServicesUtilCompara.ServiceComparer()).ToList<ServicesUtil>();
-                    // Advance the baseline only after the diff is taken, so the next call compares
-                    // against this snapshot.
-                    this.listaServicesUserPcAnterior = new List<ServicesUtil>(this.listaServicesUserPcAtual);
-                    Console.WriteLine("COMPARA DIFERENCA listaComparacao: " + list1.Count<ServicesUtil>());
-                    list = list1;
-                }
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine("ConectaServices ServicesInformationOne - ListaServicesInformationCompara:" + ex.Message);
-                File.AppendAllText(AppDomain.CurrentDomain.BaseDirectory + "\\LogConectaService.txt", "ConectaServices ServicesInformationOne ListaServicesInformationCompara Error: " + ex.Message + " - " + DateTime.Now.ToString() + Environment.NewLine);
-                list = this.listaServicesUserPcAtual;
             }
             return list;
         }
@@ -154,8 +161,8 @@ namespace LanriVo.Class
             {
                 // processorCount is read but never used.
                 int processorCount = Environment.ProcessorCount;
-                // This searcher and the collection returned by Get are not disposed here.
-                ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_Service");
+                using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_Service");
+                using ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
                 string value = null;
                 string str = null;
                 string str1 = null;
@@ -164,7 +171,7 @@ namespace LanriVo.Class
                 string value1 = null;
                 string str4 = null;
                 string value2 = null;
-                foreach (ManagementObject managementObject in managementObjectSearcher.Get())
+                foreach (ManagementObject managementObject in managementObjectCollection)
                 {
                     if (managementObject == null || managementObject.Properties == null)
                     {
