@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
+using System.Windows.Forms;
 using BraveZa.Class;
 using BraveZa.ClassClipBord;
 using PrisaZa;
@@ -32,9 +33,11 @@ namespace Tests
             watcher.StartMonitoring(new CadClienteOne { id = 100, idcliente = 1 }, callback);
             watcher.StartWatching(destino);
             // A janela de progresso é criada em segundo plano; o agente real a tem pronta muito antes do colar.
-            Assert.True(Espera(() => typeof(OneUpWatcherClipBord).GetField("progressDialog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(watcher) != null));
+            Assert.True(Espera(() => Campo(watcher, "progressDialog") != null));
             return watcher;
         }
+
+        private static object Campo(OneUpWatcherClipBord watcher, string nome) => typeof(OneUpWatcherClipBord).GetField(nome, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(watcher);
 
         private string Arquivo(string nome, int tamanho)
         {
@@ -71,6 +74,36 @@ namespace Tests
             Cola();
             Assert.True(Espera(() => Copiado(grande) && Copiado(pequeno)));
             Assert.False(File.Exists(Path.Combine(destino, "MiviTroFile.tmp")));
+            watcher.StopAplicacaoTotal();
+        }
+
+        [Fact]
+        public void Cancelar_na_pergunta_ou_faltar_o_canal_encerra_so_o_lote()
+        {
+            string existente = Arquivo("existe.txt", 30), semCanal = Arquivo("sem-canal.txt", 40), depois = Arquivo("depois.txt", 50);
+            File.WriteAllText(Path.Combine(destino, "existe.txt"), "local");
+            OneUpWatcherClipBord watcher = Inicia();
+            watcher.PreparaListaPathFileDropHost(new List<DadosClipBordFileDrop> { Item(existente) });
+            Cola();
+            FrmMessaBoxFile pergunta = null;
+            Assert.True(Espera(() => (pergunta = Application.OpenForms.OfType<FrmMessaBoxFile>().FirstOrDefault()) != null));
+            pergunta.Invoke((Action)pergunta.Close); // fechar vale como Cancelar
+            Assert.True(Espera(() => !(bool)Campo(watcher, "downloadRunning")));
+            Assert.Equal("local", File.ReadAllText(Path.Combine(destino, "existe.txt")));
+
+            // Sem canal com o computador remoto o pedido não sai: o item falha e o lote termina.
+            CallbackServerRemoto callback = (CallbackServerRemoto)Campo(watcher, "callbackServerRemoto");
+            IServiceRemoto canal = callback.onViewerClient;
+            callback.onViewerClient = null;
+            watcher.PreparaListaPathFileDropHost(new List<DadosClipBordFileDrop> { Item(semCanal) });
+            Cola();
+            Assert.True(Espera(() => File.Exists(Path.Combine(destino, "sem-canal.txt"))));
+            Assert.True(Espera(() => !(bool)Campo(watcher, "downloadRunning")));
+
+            callback.onViewerClient = canal;
+            watcher.PreparaListaPathFileDropHost(new List<DadosClipBordFileDrop> { Item(depois) });
+            Cola();
+            Assert.True(Espera(() => Copiado(depois)));
             watcher.StopAplicacaoTotal();
         }
 

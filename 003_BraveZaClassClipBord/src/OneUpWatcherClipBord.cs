@@ -493,8 +493,9 @@ namespace BraveZa.ClassClipBord
                                                     // Percent is taken over the summed size of every
                                                     // listed item, not of the current file, so the bar
                                                     // runs once across the whole batch. Example: 30 MB
-                                                    // received of a 120 MB total gives 25.
-                                                    int progressPercentage = (int)(totalBytesReadGlobal * 100 / downloadBytesSomaTotalArquivosReceber);
+                                                    // received of a 120 MB total gives 25. A batch of
+                                                    // empty files has no total and shows 100.
+                                                    int progressPercentage = downloadBytesSomaTotalArquivosReceber > 0 ? (int)(totalBytesReadGlobal * 100 / downloadBytesSomaTotalArquivosReceber) : 100;
 
                                                     // The dialog is only touched when the whole percent
                                                     // changes, so a stream of small packets causes at
@@ -595,6 +596,8 @@ namespace BraveZa.ClassClipBord
                                         {
                                             Console.WriteLine("OneUpWatcherClipbord Donwload receivedClipBordFileDropParaManager look: " + ex.Message + " trace: " + ex.StackTrace);
                                             SystemIOFile.AppendAllText(AppDomain.CurrentDomain.BaseDirectory + "\\LogBraveZaWathcherErro.log", "BraveZa  Donwload receivedClipBordFileDropParaManager look: " + ex.Message + " trace: " + ex.StackTrace + Environment.NewLine);
+                                            // The item failed (a write error, for example): the loop moves on.
+                                            taskCompletionSource?.TrySetResult(false);
                                         }
                                     }
                                 }
@@ -729,20 +732,24 @@ namespace BraveZa.ClassClipBord
                                 // Registered before the request goes out, so the first packet
                                 // already finds its open stream. FileMode.Create truncates any
                                 // file still present at the destination.
-                                fileStreams[pathFileRemote.PathFullArquivo] = new CadFileReceiveRemoteHost
+                                lock (fileLock)
                                 {
-                                    FilePathFull = pathFileRemote.PathFullArquivo,
-                                    FileLenght = pathFileRemote.TamanhoArquivo,
-                                    OutputFileStream = new FileStream(destinationFilePath, FileMode.Create, FileAccess.Write, FileShare.None),
-                                    DestinationFilePath = destinationFilePath,
-                                    TipoDiretorio = pathFileRemote.TipoDiretorio
-                                };
-                                // The request is skipped when the channel is faulted; the await
-                                // below then only ends when some packet completes this file.
+                                    fileStreams[pathFileRemote.PathFullArquivo] = new CadFileReceiveRemoteHost
+                                    {
+                                        FilePathFull = pathFileRemote.PathFullArquivo,
+                                        FileLenght = pathFileRemote.TamanhoArquivo,
+                                        OutputFileStream = new FileStream(destinationFilePath, FileMode.Create, FileAccess.Write, FileShare.None),
+                                        DestinationFilePath = destinationFilePath,
+                                        TipoDiretorio = pathFileRemote.TipoDiretorio
+                                    };
+                                }
+                                // The request is skipped when the channel is absent or faulted; no
+                                // packet will come, so the item fails and the loop moves on.
                                 if (callbackServerRemoto != null && callbackServerRemoto.onViewerClient != null && ((ICommunicationObject)callbackServerRemoto.onViewerClient).State != CommunicationState.Faulted)
                                 {
                                     callbackServerRemoto.onViewerClient.SendPedidoCopiarFileDrop(cadUsuarioLocal.idcliente, cadUsuarioLocal.id, cadUsuarioLocal.id, "manager_adm", true, pathFileRemote.PathFullArquivo);
                                 }
+                                else taskCompletionSource.TrySetResult(false);
                                 Console.WriteLine("OneUpWatcherClipbord Donwload foreach fez callbackServerRemoto.onViewerClient.SendPedidoCopiarFileDrop");
                                 // Files are fetched one at a time; the next request goes out only
                                 // after this one completes.
@@ -756,6 +763,13 @@ namespace BraveZa.ClassClipBord
                                 SystemIOFile.AppendAllText(AppDomain.CurrentDomain.BaseDirectory + "\\LogBraveZaWathcherErro.log", "OneUpWatcherClipbord receivedClipBordFileDropParaManager dentro do foreach Erro: " + ex.Message + " trace: " + ex.StackTrace + Environment.NewLine);
                             }
                         }
+                    }
+                    // Items that did not finish (a failed request, a cancelled batch) leave no
+                    // destination file locked; later packets for them are dropped.
+                    lock (fileLock)
+                    {
+                        foreach (CadFileReceiveRemoteHost restante in fileStreams.Values) try { restante.OutputFileStream.Close(); } catch { }
+                        fileStreams.Clear();
                     }
                     // Short pause so the last file handles are released before the paths go to the
                     // clipboard.
@@ -800,8 +814,12 @@ namespace BraveZa.ClassClipBord
                 downloadRunning = false;
                 Console.WriteLine("Download finalizado.");
                 progressDialog?.StopProgressDialog();
-                // Clearing the field makes the next batch build a fresh handler bound to its own
-                // state.
+                // A cancel (overwrite dialog or StopAplicacaoTotal) ends this batch only; the next
+                // paste downloads again.
+                cancelarOperacao = false;
+                // Unsubscribing and clearing the field makes the next batch build a fresh handler
+                // bound to its own state.
+                if (callbackServerRemoto != null) callbackServerRemoto.ReceivedClipBorFileDropParaHostAux -= receivedClipBordFileDropParaHost;
                 receivedClipBordFileDropParaHost = null;
             }
         }
