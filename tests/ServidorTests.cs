@@ -81,6 +81,12 @@ namespace Tests
             Assert.Equal("Renomeado", r.Espera<CadUsuarioServer>("ReceiveCadUsuarioUpdate").descricao);
             Assert.Equal("Renomeado", NoBanco(b => b.GetListaUsuariosServer().Single(u => u.id == gravado.id).descricao));
             Assert.False(service.UpdateCadUusuarioBanco(Contrato, Banco, gravado.id, "outra", "X", true));
+
+            // O banco é sempre o do contrato, qualquer que seja o nome informado.
+            service.InsertUsuario(Contrato, "outro_banco", new CadUsuarioServer { assinatura = "pc-" + Novo(), senha = "s2", idcliente = Contrato, emailcliente = Email });
+            Assert.True(r.Espera<CadUsuarioServer>("InsertUsuarioReturn").id > 0);
+            Assert.True(service.UpdateCadUusuarioBanco(Contrato, "outro_banco", gravado.id, assinatura, "Renomeado 2", true));
+            Assert.Equal("Renomeado 2", NoBanco(b => b.GetListaUsuariosServer().Single(u => u.id == gravado.id).descricao));
         }
 
         [Fact]
@@ -119,6 +125,9 @@ namespace Tests
 
             manager.SendComando(Contrato, "admin", Admin, Pc, "abrir$chat", "v", "v2", 3);
             Assert.Equal("abrir$chat", rs.Espera<string>("ReceiveComando", 3));
+            // Um canal que não entrou como manager não comanda o computador.
+            Canais.Abre<IService>(new Retornos(), "enderecoService").SendComando(Contrato, "admin", Admin, Pc, "abrir$chat", null, null, 0);
+            Assert.Null(rs.Espera("ReceiveComando", 1000));
             agenteService.SendPulso(Contrato, Pc);
             Assert.Equal(Pc, rs.Espera<int>("ReceivePulso"));
             manager.SendComando(Contrato, "admin", Admin, Pc, "$getProcessInfo&", null, null, 0);
@@ -130,6 +139,8 @@ namespace Tests
             Assert.Equal("svc", ra.Espera<string>("ReceiveComandoGlobal", 3));
             agente.SendComando(Contrato, "admin", Admin, Pc, "msg$", "oi", 0, 0);
             Assert.Equal("oi", ra.Espera<string>("ReceiveComandoAgente", 3));
+            // Outra assinatura com os mesmos ids não toma o canal do agente.
+            Canais.Abre<IServiceGlobal>(new Retornos(), "enderecoServiceGlobal").StartUser(Contrato, Pc, "outra-assinatura", "1.0.0", true, "teste");
             agente.ResetPC(Contrato, Pc);
             Assert.Equal("$resetPc", ra.Espera<string>("ReceiveComandoGlobal", 2));
             agente.CheckVersao(Contrato, Pc, "0.1");
@@ -164,6 +175,7 @@ namespace Tests
             Retornos rm = new Retornos(), rv = new Retornos();
             IService manager = Manager(rm);
             Canais.Abre<IServiceMonitorView>(rv, "enderecoServiceMonitorView").StartUserMonitorView(Contrato, Pc, AssinaturaPc, SenhaPc, Email);
+            Canais.Abre<IService>(new Retornos(), "enderecoService").SendComandoRemoto(Contrato, "admin", Admin, Pc, "$sem-login", null, null, 0, 0);
             manager.SendComandoRemoto(Contrato, "admin", Admin, Pc, "$mouse", "10", "20", 1, 2);
             object[] recebido = rv.Espera("ReceiveComandoRemoto");
             Assert.Equal(Admin, recebido[0]);
@@ -181,9 +193,11 @@ namespace Tests
             string texto = "troca de disco " + Novo();
             Assert.True(manager.UpdateCadAnotacao(Contrato, Banco, Pc, new CadAnotacao { anotacao = texto }));
             Assert.True(manager.UpdateCadAnotacao(Contrato, Banco, Pc, new CadAnotacao { anotacao_pendencias = "cabo" }));
+            Assert.True(manager.UpdateCadAnotacao(Contrato, "outro_banco", Pc, new CadAnotacao { anotacao_manutencao = "fonte" })); // grava no banco do contrato
             CadAnotacao gravada = NoBanco(b => b.GetListaUsuariosServer().Single(u => u.id == Pc).cadAnotacao);
             Assert.Equal(texto, gravada.anotacao);
             Assert.Equal("cabo", gravada.anotacao_pendencias);
+            Assert.Equal("fonte", gravada.anotacao_manutencao);
             Assert.Equal(texto, Pc100.cadAnotacao.anotacao);
 
             int idLembrete = manager.InsertUpdateCadLembrete(Pc, Contrato, "admin", new CadLembrete { idcadusuario = Pc, lembrete = texto }, false);
@@ -213,7 +227,13 @@ namespace Tests
             Assert.True(criado.id > 0);
             Assert.True(criado.processos);
             manager.GetListaUsuarioManager(Admin, Contrato);
-            Assert.Contains(rm.Espera<List<CadUsuarioManagerSemCallback>>("ReturnGetListaUsuarioManager"), m => m.nome == nome);
+            List<CadUsuarioManagerSemCallback> lista = rm.Espera<List<CadUsuarioManagerSemCallback>>("ReturnGetListaUsuarioManager");
+            Assert.All(lista, m => Assert.Null(m.senha ?? m.senha_cliente));
+            // Editado a partir da lista (sem senha), o manager mantém a sua: o login abaixo usa "s".
+            CadUsuarioManagerSemCallback listado = lista.Single(m => m.nome == nome);
+            listado.dashboard = true;
+            manager.InserUpdatetUsuarioManager(Admin, Contrato, listado);
+            Assert.True(rm.Espera<CadUsuarioManagerSemCallback>("ReturnInserUpdatetUsuarioManager").dashboard);
 
             // O manager comum entra, mas não cria managers.
             Retornos rt = new Retornos();

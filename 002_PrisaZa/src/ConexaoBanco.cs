@@ -136,19 +136,20 @@ namespace PrisaZa
             return Consulta("SELECT * FROM cadusuariomanager", LeManager<CadUsuarioManager>);
         }
 
-        // Só um manager administrador cria (id 0) ou altera managers; devolve a linha gravada.
+        // Só um manager administrador cria (id 0) ou altera managers; devolve a linha gravada. Sem senha
+        // (o item veio da lista, que não leva senhas) a alteração mantém a gravada.
         public CadUsuarioManagerSemCallback InsertUpdateCadUsuarioManager(bool tipoAdmSolicitante, CadUsuarioManagerSemCallback m)
         {
             if (!tipoAdmSolicitante) return null;
             object[] valores = { "@nome", m.nome, "@senha", m.senha, "@idcliente", m.idcliente, "@email", m.email_cliente, "@senhacliente", m.senha_cliente, "@tipo_adm", m.tipo_adm, "@habilitado", m.habilitado,
                 "@oneview_monitor", m.oneview_monitor, "@anotacao", m.anotacao, "@dashboard", m.dashboard, "@processos", m.processos, "@servicos", m.servicos, "@reiniciapc", m.reiniciapc,
                 "@desligapc", m.desligapc, "@ti", m.ti, "@explorerremoto", m.explorerremoto, "@logonfalhaevento", m.logonfalhaevento, "@id", m.id, "@data", DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") };
-            const string campos = "senha = @senha, tipo_adm = @tipo_adm, habilitado = @habilitado, oneview_monitor = @oneview_monitor, anotacao = @anotacao, dashboard = @dashboard, processos = @processos, " +
+            const string campos = "tipo_adm = @tipo_adm, habilitado = @habilitado, oneview_monitor = @oneview_monitor, anotacao = @anotacao, dashboard = @dashboard, processos = @processos, " +
                 "servicos = @servicos, reiniciapc = @reiniciapc, desligapc = @desligapc, ti = @ti, explorerremoto = @explorerremoto, logonfalhaevento = @logonfalhaevento";
             int id = m.id;
             if (id == 0)
-                id = Insere("INSERT INTO cadusuariomanager SET nome = @nome, idcliente = @idcliente, email_cliente = @email, senha_cliente = @senhacliente, data_cadastro = @data, " + campos, valores);
-            else if (Executa("UPDATE cadusuariomanager SET " + campos + " WHERE id = @id", valores) <= 0)
+                id = Insere("INSERT INTO cadusuariomanager SET nome = @nome, idcliente = @idcliente, email_cliente = @email, senha_cliente = @senhacliente, data_cadastro = @data, senha = @senha, " + campos, valores);
+            else if (Executa("UPDATE cadusuariomanager SET senha = COALESCE(@senha, senha), " + campos + " WHERE id = @id", valores) <= 0)
                 return null;
             return Consulta("SELECT * FROM cadusuariomanager WHERE id = @id", LeManager<CadUsuarioManagerSemCallback>, "@id", id).FirstOrDefault();
         }

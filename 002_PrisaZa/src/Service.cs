@@ -8,6 +8,14 @@ namespace PrisaZa
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public class Service : IService, IServiceMonitorView
     {
+        // Manager que entrou por esta sessão (StartUserManager com as senhas conferidas): só ele envia comandos aos computadores.
+        private CadUsuarioManager managerSessao;
+
+        private bool ManagerDaSessao(int idcadcliente, int idcadUserManager)
+        {
+            return managerSessao != null && managerSessao.idcliente == idcadcliente && managerSessao.id == idcadUserManager;
+        }
+
         #region Valida Usuário e conta do ManagerOne
         public bool CheckRemoteInUse(int idcadcliente, int idcadusuario, string userManagerSsid)
         {
@@ -81,6 +89,7 @@ namespace PrisaZa
 
                                         // renova lista de callback
                                         cadUsuarioManagerServer.callback = OperationContext.Current.GetCallbackChannel<IReceiveService>();
+                                        managerSessao = cadUsuarioManagerServer;
                                     }
                                 }
                             }
@@ -138,7 +147,9 @@ namespace PrisaZa
             try
             {
                 CadUsuarioManager cadUsuarioManager = ValidaDadosUsuarioBancoAdm(nome_usuario, senha, email_cliente, senha_cliente);
-                if (cadUsuarioManager != null && cadUsuarioManager.idcliente > 0)
+                // Válido no banco mas sem o contrato ou o manager carregados em memória também recebe a resposta nula (else).
+                if (cadUsuarioManager != null && cadUsuarioManager.idcliente > 0 && ServiceGlobal.listClienteContrato.TryGetValue(cadUsuarioManager.idcliente, out CadClienteContrato contratoCarregado)
+                    && contratoCarregado != null && contratoCarregado.listaUsuarioManagerDic.ContainsKey(cadUsuarioManager.id))
                 {
                     if (ServiceGlobal.listClienteContrato.ContainsKey(cadUsuarioManager.idcliente))
                     {
@@ -181,9 +192,9 @@ namespace PrisaZa
         public void ValidaDadosCliente(string emailcliente, string senhacliente)
         {
             CadClienteContrato cadClienteContratoRetorno = null;
+            ConexaoBanco conexao = new ConexaoBanco();
             try
             {
-                ConexaoBanco conexao = new ConexaoBanco();
                 bool blConexao = conexao.conecta("miviTro");
 
                 IReceiveService callback = OperationContext.Current.GetCallbackChannel<IReceiveService>();
@@ -219,16 +230,21 @@ namespace PrisaZa
                 Console.WriteLine("Service - ValidaDadosCliente: " + e.StackTrace);
                 ServiceGlobal.listaErrosService.Add("Service ValidaDadosCliente Error: " + emailcliente + " - " + e.StackTrace);
             }
+            finally
+            {
+                conexao.fechar_conexao();
+            }
         }
 
         // InsertUsuario:
         public void InsertUsuario(int idcadcliente, string database, CadUsuarioServer cadUsuarioLocal)
         {
             CadUsuarioServer cadUsuarioServerRetorno = null;
+            ConexaoBanco conexao = new ConexaoBanco();
             try
             {
-                ConexaoBanco conexao = new ConexaoBanco();
-                bool blConexao = conexao.conecta(database);
+                // Grava sempre no banco do contrato, não no que o chamador informa.
+                bool blConexao = conexao.conecta(ServiceGlobal.listClienteContrato.TryGetValue(idcadcliente, out CadClienteContrato contrato) ? contrato.database : null);
 
                 IReceiveService callback = OperationContext.Current.GetCallbackChannel<IReceiveService>();
                 if (ServiceGlobal.listClienteContrato.ContainsKey(idcadcliente))
@@ -278,6 +294,11 @@ namespace PrisaZa
                 Console.WriteLine("Service - ValidaDadosCliente: " + e.StackTrace);
                 ServiceGlobal.listaErrosService.Add("Service InsertUsuario Error: " + e.StackTrace);
             }
+            finally
+            {
+                // Também quando o contrato não existe, o computador já existe ou o retorno ao chamador falha.
+                conexao.fechar_conexao();
+            }
         }
 
         // RenameDescricaoCadUsuario:
@@ -296,7 +317,7 @@ namespace PrisaZa
                             CadUsuarioLista cadUsuarioServer = cadClienteContratoServer.listaUsuariosDic[idcadusuario];
                             if (cadUsuarioServer != null && cadUsuarioServer.id == idcadusuario && cadUsuarioServer.assinatura.Equals(assinatura))
                             {
-                                statusrenamenedToClient = UpdateCadUsuarioBanco(database, idcadusuario, NovaDescricao, habilitado);
+                                statusrenamenedToClient = UpdateCadUsuarioBanco(cadClienteContratoServer.database, idcadusuario, NovaDescricao, habilitado);
                                 if (statusrenamenedToClient)
                                 {
                                     cadUsuarioServer.descricao = NovaDescricao;
@@ -321,6 +342,7 @@ namespace PrisaZa
         {
             try
             {
+                if (!ManagerDaSessao(idcadcliente, idCadUserManager)) return;
                 if (ServiceGlobal.listClienteContrato.ContainsKey(idcadcliente))
                 {
                     CadClienteContrato cadClienteContratoServer = ServiceGlobal.listClienteContrato[idcadcliente];
@@ -354,6 +376,7 @@ namespace PrisaZa
         {
             try
             {
+                if (!ManagerDaSessao(idcadcliente, idcadUserOrigem)) return;
                 if (comando.Equals("*get$list"))
                 {
                     if (ServiceGlobal.listClienteContrato.ContainsKey(idcadcliente))
@@ -718,7 +741,7 @@ namespace PrisaZa
                             CadUsuarioLista cadUsuarioServer = cadClienteContratoServer.listaUsuariosDic[idcadUsuario];
                             if (cadUsuarioServer != null && cadUsuarioServer.id == idcadUsuario)
                             {
-                                if (updateCadUsuarioAnotacao(database, idcadUsuario, cadAnotacao))
+                                if (updateCadUsuarioAnotacao(cadClienteContratoServer.database, idcadUsuario, cadAnotacao))
                                 {
                                     _updated = true;
                                     if(cadAnotacao.anotacao != null)
@@ -935,10 +958,11 @@ namespace PrisaZa
                                         cadUsuarioManagerSemCallback = new CadUsuarioManagerSemCallback();
                                         cadUsuarioManagerSemCallback.id = item.Value.id;
                                         cadUsuarioManagerSemCallback.nome = item.Value.nome;
-                                        cadUsuarioManagerSemCallback.senha = item.Value.senha;
+                                        // As senhas não vão na lista; a edição sem senha mantém a gravada.
+                                        cadUsuarioManagerSemCallback.senha = null;
                                         cadUsuarioManagerSemCallback.idcliente = item.Value.idcliente;
                                         cadUsuarioManagerSemCallback.email_cliente = item.Value.email_cliente;
-                                        cadUsuarioManagerSemCallback.senha_cliente = item.Value.senha_cliente;
+                                        cadUsuarioManagerSemCallback.senha_cliente = null;
                                         cadUsuarioManagerSemCallback.tipo_adm = item.Value.tipo_adm;
                                         cadUsuarioManagerSemCallback.habilitado = item.Value.habilitado;
                                         cadUsuarioManagerSemCallback.data_cadastro = item.Value.data_cadastro;
@@ -1250,7 +1274,8 @@ namespace PrisaZa
                                                 novocad.explorerremoto = cadUsuarioManagerRetorno.explorerremoto;
                                                 novocad.logonfalhaevento = cadUsuarioManagerRetorno.logonfalhaevento;
                                                 novocad.database = cadClienteContratoServer.database;
-                                                cadClienteContratoServer.listaUsuarioManagerDic.Add(cadUsuarioManagerRetorno.id, novocad);
+                                                // Cópia com o novo item: quem percorre a lista atual não a vê mudar.
+                                                lock (cadClienteContratoServer) cadClienteContratoServer.listaUsuarioManagerDic = new Dictionary<int, CadUsuarioManager>(cadClienteContratoServer.listaUsuarioManagerDic) { { cadUsuarioManagerRetorno.id, novocad } };
                                             }
                                         }
                                         else

@@ -41,7 +41,8 @@ namespace PrisaZa
                     if (cadClienteContrato != null && cadClienteContrato.listaUsuariosDic.ContainsKey(idcadusuario))
                     {
                         CadUsuarioLista cadusuario = cadClienteContrato.listaUsuariosDic[idcadusuario];
-                        if (cadusuario != null && cadusuario.id == idcadusuario)
+                        // Só o computador com a sua assinatura toma o canal de comandos e atualizações.
+                        if (cadusuario != null && cadusuario.id == idcadusuario && cadusuario.assinatura.Equals(assinatura))
                         {
                             cadusuario.callbackGlobal = OperationContext.Current.GetCallbackChannel<IReceiveServiceGlobal>();
                             cadusuario.statusServiceGlobal = true;
@@ -1608,7 +1609,8 @@ namespace PrisaZa
                         if (!cliente_aux.listaUsuariosDic.ContainsKey(newUser_aux.id))
                         {
                             newUser_aux.database = cliente_aux.database;
-                            cliente_aux.listaUsuariosDic.Add(newUser_aux.id, newUser_aux);
+                            // Cópia com o novo item: quem percorre a lista atual (verificação de status, broadcasts) não a vê mudar.
+                            lock (cliente_aux) cliente_aux.listaUsuariosDic = new Dictionary<int, CadUsuarioLista>(cliente_aux.listaUsuariosDic) { { newUser_aux.id, newUser_aux } };
                         }
                     }
                 }

@@ -25,18 +25,19 @@ namespace PrisaZa.Class
             {
                 RegistryKey regOne = null;
                 regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro", true);
-                // CreateSubKey's returned key is discarded, so the key is reopened with write
+                // CreateSubKey's returned key is closed and the key is reopened with write
                 // access. If it is still null, the block that depends on it is skipped.
                 if (regOne == null)
                 {
-                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro");
+                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro")?.Close();
                     regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro", true);
                 }
+                regOne?.Close();
 
                 RegistryKey regAccount = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Account", true);
                 if (regAccount == null)
                 {
-                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Account");
+                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Account")?.Close();
                     regAccount = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Account", true);
                 }
 
@@ -79,7 +80,7 @@ namespace PrisaZa.Class
                 RegistryKey regConfigura = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura", true);
                 if (regConfigura == null)
                 {
-                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura");
+                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura")?.Close();
                     regConfigura = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura", true);
                 }
 
@@ -118,14 +119,15 @@ namespace PrisaZa.Class
                 regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro", true);
                 if (regOne == null)
                 {
-                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro");
+                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro")?.Close();
                     regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro", true);
                 }
+                regOne?.Close();
 
                 RegistryKey regAccount = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Account", true);
                 if (regAccount == null)
                 {
-                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Account");
+                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Account")?.Close();
                     regAccount = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Account", true);
                 }
 
@@ -166,7 +168,7 @@ namespace PrisaZa.Class
                 RegistryKey regConfigura = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura", true);
                 if (regConfigura == null)
                 {
-                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura");
+                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura")?.Close();
                     regConfigura = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura", true);
                 }
 
@@ -326,9 +328,8 @@ namespace PrisaZa.Class
 
             try
             {
-                // Opens the key writable even though it only reads. Without write access the open
-                // throws and the whole read falls back to defaults.
-                using (RegistryKey regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro\\Account", true))
+                // Opened read-only, so a process without administrative rights reads it too.
+                using (RegistryKey regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro\\Account", false))
                 {
                     if (regOne != null)
                     {
@@ -431,7 +432,7 @@ namespace PrisaZa.Class
                     RegistryKey regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Account", true);
                     if (regOne == null)
                     {
-                        Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Account");
+                        Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Account")?.Close();
                         regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Account", true);
                     }
 
@@ -458,7 +459,7 @@ namespace PrisaZa.Class
                     RegistryKey regConfigura = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura", true);
                     if (regConfigura == null)
                     {
-                        Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura");
+                        Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura")?.Close();
                         regConfigura = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura", true);
                     }
 
@@ -498,7 +499,7 @@ namespace PrisaZa.Class
                 RegistryKey regConfigura = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura", true);
                 if (regConfigura == null)
                 {
-                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura");
+                    Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura")?.Close();
                     regConfigura = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro\\Configura", true);
                 }
 
