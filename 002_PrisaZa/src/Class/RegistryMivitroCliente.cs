@@ -328,8 +328,9 @@ namespace PrisaZa.Class
 
             try
             {
-                // Opened read-only, so a process without administrative rights reads it too.
-                using (RegistryKey regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro\\Account", false))
+                // Opens the key writable even though it only reads. Without write access the open
+                // throws and the whole read falls back to defaults.
+                using (RegistryKey regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro\\Account", true))
                 {
                     if (regOne != null)
                     {
