@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Listas de processos e serviços (001) sobre o stand-in de WMI.
+    // Listas de processos e serviços (LanriVoClass) sobre o stand-in de WMI.
     public class ListasTests
     {
         [Fact]

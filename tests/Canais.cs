@@ -92,7 +92,7 @@ namespace Tests
 
 namespace Tests
 {
-    // Logins da semente (002_PrisaZa/banco/miviTro.sql).
+    // Logins da semente (PrisaZa/banco/miviTro.sql).
     public static class Sessao
     {
         public const string Email = "contato@cliente-um.example", SenhaContrato = "senha-contrato", Banco = "mivitro_cliente1";

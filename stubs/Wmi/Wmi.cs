@@ -1,5 +1,5 @@
 // Stand-in for WMI (System.Management): Mono's System.Management throws NotImplemented and these
-// machines have no WMI host. It answers only the queries that 001_LanriVoClass makes, from this
+// machines have no WMI host. It answers only the queries that LanriVoClass makes, from this
 // machine's own data: Win32_Process (/proc, /etc/passwd), Win32_ComputerSystem (/proc/meminfo) and
 // Win32_Service (the scripts in /etc/init.d, their LSB headers, rc2.d links and "status" exit code).
 using System;
