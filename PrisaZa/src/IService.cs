@@ -91,7 +91,7 @@ namespace PrisaZa
     }
 
     /// <summary>
-    /// Retornos do Service para o manager e para o computador; todos one-way como em Service1.cs.
+    /// Retornos do Service para o manager e para o computador; todos one-way como em RetornosGlobalEMonitorView.cs.
     /// </summary>
     public interface IReceiveService
     {
