@@ -55,7 +55,7 @@ namespace LanriVo.Class
             try
             {
                 // Otimização: inicia uma thread em segundo plano que não bloqueia a inicialização
-                var backgroundThread = new Thread(() =>
+                var thread = new Thread(() =>
                 {
                     // The constructor runs one pass on a new thread; the result is discarded, so
                     // its only effect is to fill the static caches and the first CPU baseline.
@@ -65,7 +65,7 @@ namespace LanriVo.Class
                     // A foreground thread keeps the process alive until this first pass returns.
                     IsBackground = false // Pode ser true se não precisar terminar o programa
                 };
-                backgroundThread.Start();
+                thread.Start();
             }
             catch (Exception ex)
             {

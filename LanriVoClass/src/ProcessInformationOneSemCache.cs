@@ -224,7 +224,7 @@ namespace LanriVo.Class
                             cpuUsage = (cpuInterval / (deltaTime * nucleos)) * 100.0;
                             // The result is clamped to 0..100, so rounding or timer jitter never
                             // produces values outside that range.
-                            cpuUsage = Math.Max(0.0, Math.Min(100.0, cpuUsage));
+                            cpuUsage = Math.Max(MIN_CPU_PERCENTAGE, Math.Min(MAX_CPU_PERCENTAGE, cpuUsage));
                         }
 
                         // Both maps are updated together so the next call measures from this

@@ -82,12 +82,12 @@ namespace LanriVo.Class
                         // ServiceComparer. A service whose State goes from Stopped to Running comes
                         // back once, with its new values. Except also drops duplicates among the
                         // current entries.
-                        List<ServicesUtil> list1 = this.listaServicesUserPcAtual.Except<ServicesUtil>(this.listaServicesUserPcAnterior, new ServicesUtilCompara.ServiceComparer()).ToList<ServicesUtil>();
+                        List<ServicesUtil> listaNovosOuAlterados = this.listaServicesUserPcAtual.Except(this.listaServicesUserPcAnterior, new ServicesUtilCompara.ServiceComparer()).ToList();
                         // Advance the baseline only after the diff is taken, so the next call compares
                         // against this snapshot.
                         this.listaServicesUserPcAnterior = new List<ServicesUtil>(this.listaServicesUserPcAtual);
-                        Console.WriteLine("COMPARA DIFERENCA listaComparacao: " + list1.Count<ServicesUtil>());
-                        list = list1;
+                        Console.WriteLine("COMPARA DIFERENCA listaComparacao: " + listaNovosOuAlterados.Count);
+                        list = listaNovosOuAlterados;
                     }
                 }
                 catch (Exception ex)
@@ -145,8 +145,7 @@ namespace LanriVo.Class
             }
             // Sorting keeps full snapshots in a stable order across calls; the diff does not
             // depend on this order.
-            List<ServicesUtil> list1 = servicesUtils.OrderBy<ServicesUtil, string>((ServicesUtil x) => x.DisplayName).ToList<ServicesUtil>();
-            return list1;
+            return servicesUtils.OrderBy(x => x.DisplayName).ToList();
         }
 
         /// <summary>
@@ -159,18 +158,16 @@ namespace LanriVo.Class
             List<ServicesUtil> servicesUtils = new List<ServicesUtil>();
             try
             {
-                // processorCount is read but never used.
-                int processorCount = Environment.ProcessorCount;
                 using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_Service");
                 using ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
-                string value = null;
-                string str = null;
-                string str1 = null;
-                string str2 = null;
-                string str3 = null;
-                string value1 = null;
-                string str4 = null;
-                string value2 = null;
+                string name = null;
+                string displayName = null;
+                string description = null;
+                string state = null;
+                string startMode = null;
+                string status = null;
+                string pathName = null;
+                string acceptStop = null;
                 foreach (ManagementObject managementObject in managementObjectCollection)
                 {
                     if (managementObject == null || managementObject.Properties == null)
@@ -179,80 +176,80 @@ namespace LanriVo.Class
                     }
                     // Clear every holder for each service so values from the previous service do
                     // not carry over.
-                    value = null;
-                    str = null;
-                    str1 = null;
-                    str2 = null;
-                    str3 = null;
-                    value1 = null;
-                    str4 = null;
-                    value2 = null;
+                    name = null;
+                    displayName = null;
+                    description = null;
+                    state = null;
+                    startMode = null;
+                    status = null;
+                    pathName = null;
+                    acceptStop = null;
                     try
                     {
                         if (managementObject.Properties["Name"].Value != null)
                         {
-                            value = managementObject.Properties["Name"].Value.ToString();
+                            name = managementObject.Properties["Name"].Value.ToString();
                         }
                         if (managementObject.Properties["DisplayName"].Value != null)
                         {
-                            str = managementObject.Properties["DisplayName"].Value.ToString();
+                            displayName = managementObject.Properties["DisplayName"].Value.ToString();
                         }
                         if (managementObject.Properties["Description"].Value != null)
                         {
-                            str1 = managementObject.Properties["Description"].Value.ToString();
+                            description = managementObject.Properties["Description"].Value.ToString();
                         }
                         if (managementObject.Properties["State"].Value != null)
                         {
-                            str2 = managementObject.Properties["State"].Value.ToString();
+                            state = managementObject.Properties["State"].Value.ToString();
                         }
                         if (managementObject.Properties["StartMode"].Value != null)
                         {
-                            str3 = managementObject.Properties["StartMode"].Value.ToString();
+                            startMode = managementObject.Properties["StartMode"].Value.ToString();
                         }
                         if (managementObject.Properties["Status"].Value != null)
                         {
-                            value1 = managementObject.Properties["Status"].Value.ToString();
+                            status = managementObject.Properties["Status"].Value.ToString();
                         }
                         if (managementObject.Properties["AcceptStop"].Value != null)
                         {
-                            value2 = managementObject.Properties["AcceptStop"].Value.ToString();
+                            acceptStop = managementObject.Properties["AcceptStop"].Value.ToString();
                         }
                         if (managementObject.Properties["PathName"].Value != null)
                         {
-                            str4 = managementObject.Properties["PathName"].Value.ToString();
+                            pathName = managementObject.Properties["PathName"].Value.ToString();
                         }
                         ServicesUtil servicesUtil = new ServicesUtil();
-                        if (!string.IsNullOrEmpty(value))
+                        if (!string.IsNullOrEmpty(name))
                         {
-                            servicesUtil.Name = value;
+                            servicesUtil.Name = name;
                         }
-                        if (!string.IsNullOrEmpty(str))
+                        if (!string.IsNullOrEmpty(displayName))
                         {
-                            servicesUtil.DisplayName = str;
+                            servicesUtil.DisplayName = displayName;
                         }
-                        if (!string.IsNullOrEmpty(str1))
+                        if (!string.IsNullOrEmpty(description))
                         {
-                            servicesUtil.Description = str1;
+                            servicesUtil.Description = description;
                         }
-                        if (!string.IsNullOrEmpty(str2))
+                        if (!string.IsNullOrEmpty(state))
                         {
-                            servicesUtil.State = str2;
+                            servicesUtil.State = state;
                         }
-                        if (!string.IsNullOrEmpty(str3))
+                        if (!string.IsNullOrEmpty(startMode))
                         {
-                            servicesUtil.StartMode = str3;
+                            servicesUtil.StartMode = startMode;
                         }
-                        if (!string.IsNullOrEmpty(value1))
+                        if (!string.IsNullOrEmpty(status))
                         {
-                            servicesUtil.Status = value1;
+                            servicesUtil.Status = status;
                         }
-                        if (!string.IsNullOrEmpty(value2))
+                        if (!string.IsNullOrEmpty(acceptStop))
                         {
-                            servicesUtil.AcceptStop = value2;
+                            servicesUtil.AcceptStop = acceptStop;
                         }
-                        if (!string.IsNullOrEmpty(str4))
+                        if (!string.IsNullOrEmpty(pathName))
                         {
-                            servicesUtil.PathName = str4;
+                            servicesUtil.PathName = pathName;
                         }
                         if (servicesUtil != null)
                         {
@@ -270,9 +267,7 @@ namespace LanriVo.Class
                 Console.WriteLine("ConectaServices ServicesInformationOne ListaServicesInformationIndividual:" + ex1.Message);
             }
             // If DisplayName is null for any entry, the default string comparer puts it first.
-            servicesUtils = servicesUtils.OrderBy<ServicesUtil, string>((ServicesUtil x) => x.DisplayName).ToList<ServicesUtil>();
-            List<ServicesUtil> list = servicesUtils;
-            return list;
+            return servicesUtils.OrderBy(x => x.DisplayName).ToList();
         }
     }
 }

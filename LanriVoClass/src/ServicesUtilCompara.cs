@@ -13,11 +13,11 @@ namespace LanriVo.Class
         {
             public bool Equals(ServicesUtil service, ServicesUtil service2)
             {
-                if ((object)service == (object)service2)
+                if (service == service2)
                 {
                     return true;
                 }
-                else if ((object)service == null || (object)service2 == null)
+                else if (service == null || service2 == null)
                 {
                     return false;
                 }
@@ -33,7 +33,7 @@ namespace LanriVo.Class
             /// </summary>
             public int GetHashCode(ServicesUtil service)
             {
-                if ((object)service == null)
+                if (service == null)
                 {
                     return 0;
                 }
