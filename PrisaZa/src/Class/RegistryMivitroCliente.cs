@@ -23,8 +23,7 @@ namespace PrisaZa.Class
         {
             try
             {
-                RegistryKey regOne = null;
-                regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro", true);
+                RegistryKey regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro", true);
                 // CreateSubKey's returned key is closed and the key is reopened with write
                 // access. If it is still null, the block that depends on it is skipped.
                 if (regOne == null)
@@ -115,8 +114,7 @@ namespace PrisaZa.Class
         {
             try
             {
-                RegistryKey regOne = null;
-                regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro", true);
+                RegistryKey regOne = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro", true);
                 if (regOne == null)
                 {
                     Registry.LocalMachine.CreateSubKey("SOFTWARE\\MiviTro Tecnology\\MiviTro")?.Close();
@@ -133,33 +131,15 @@ namespace PrisaZa.Class
 
                 if (regAccount != null)
                 {
-                    // The value read here is never used. Every field is overwritten
-                    // unconditionally.
-                    var id = regAccount.GetValue("id");
+                    // Every field is overwritten unconditionally.
                     regAccount.SetValue("id", "", RegistryValueKind.String);
-
-                    var assinatura = regAccount.GetValue("assinatura");
                     regAccount.SetValue("assinatura", "", RegistryValueKind.String);
-
-                    var descricao = regAccount.GetValue("descricao");
                     regAccount.SetValue("descricao", "", RegistryValueKind.String);
-
-                    var nome = regAccount.GetValue("nome");
                     regAccount.SetValue("nome", "", RegistryValueKind.String);
-
-                    var senha = regAccount.GetValue("senha");
                     regAccount.SetValue("senha", "", RegistryValueKind.String);
-
-                    var grupo = regAccount.GetValue("grupo");
                     regAccount.SetValue("grupo", "", RegistryValueKind.String);
-
-                    var emailcliente = regAccount.GetValue("emailcliente");
                     regAccount.SetValue("emailcliente", "", RegistryValueKind.String);
-
-                    var idcliente = regAccount.GetValue("idcliente");
                     regAccount.SetValue("idcliente", "", RegistryValueKind.String);
-
-                    var datainstalacao = regAccount.GetValue("datainstalacao");
                     regAccount.SetValue("datainstalacao", "", RegistryValueKind.String);
 
                     regAccount.Close();
@@ -174,10 +154,7 @@ namespace PrisaZa.Class
 
                 if (regConfigura != null)
                 {
-                    var viewtela = regConfigura.GetValue("viewtela");
                     regConfigura.SetValue("viewtela", "true", RegistryValueKind.String);
-
-                    var remototela = regConfigura.GetValue("remototela");
                     regConfigura.SetValue("remototela", "true", RegistryValueKind.String);
 
                     regConfigura.Close();
