@@ -1068,9 +1068,9 @@ namespace PrisaZa
                             CadUsuarioManager cadUsuarioManagerServer = cadClienteContratoServer.listaUsuarioManagerDic[idcadusuario];
                             if (cadUsuarioManagerServer != null && cadUsuarioManagerServer.id == idcadusuario)
                             {
-                                List<CadGrupo> listunidades = GetListaCadGrupoBanco(idcadusuario, idcadcliente);
+                                List<CadGrupo> listaGrupos = GetListaCadGrupoBanco(idcadusuario, idcadcliente);
 
-                                OperationContext.Current.GetCallbackChannel<IReceiveService>().ReturnGetListaCadGrupo(listunidades);
+                                OperationContext.Current.GetCallbackChannel<IReceiveService>().ReturnGetListaCadGrupo(listaGrupos);
 
                             }
                         }
@@ -1280,26 +1280,24 @@ namespace PrisaZa
                                         }
                                         else
                                         {
-                                            foreach (KeyValuePair<int, CadUsuarioManager> unidade in cadClienteContratoServer.listaUsuarioManagerDic)
+                                            foreach (KeyValuePair<int, CadUsuarioManager> item in cadClienteContratoServer.listaUsuarioManagerDic)
                                             {
-                                                CadUsuarioManager cadUsuarioServer = unidade.Value;
-                                                if (cadUsuarioServer != null && cadUsuarioServer.id == cadUsuarioManagerRetorno.id && cadUsuarioServer.idcliente == cadUsuarioManagerRetorno.idcliente)
+                                                CadUsuarioManager cadUsuarioManagerEditado = item.Value;
+                                                if (cadUsuarioManagerEditado != null && cadUsuarioManagerEditado.id == cadUsuarioManagerRetorno.id && cadUsuarioManagerEditado.idcliente == cadUsuarioManagerRetorno.idcliente)
                                                 {
-                                                    cadUsuarioServer.senha = cadUsuarioManagerRetorno.senha;
-                                                    cadUsuarioServer.tipo_adm = cadUsuarioManagerRetorno.tipo_adm;
-                                                    cadUsuarioServer.habilitado = cadUsuarioManagerRetorno.habilitado;
-                                                    cadUsuarioServer.oneview_monitor = cadUsuarioManagerRetorno.oneview_monitor;
-                                                    cadUsuarioServer.anotacao = cadUsuarioManagerRetorno.anotacao;
-                                                    cadUsuarioServer.dashboard = cadUsuarioManagerRetorno.dashboard;
-                                                    cadUsuarioServer.processos = cadUsuarioManagerRetorno.processos;
-                                                    cadUsuarioServer.servicos = cadUsuarioManagerRetorno.servicos;
-                                                    cadUsuarioServer.reiniciapc = cadUsuarioManagerRetorno.reiniciapc;
-                                                    cadUsuarioServer.desligapc = cadUsuarioManagerRetorno.desligapc;
-                                                    cadUsuarioServer.ti = cadUsuarioManagerRetorno.ti;
-                                                    cadUsuarioServer.explorerremoto = cadUsuarioManagerRetorno.explorerremoto;
-                                                    cadUsuarioServer.logonfalhaevento = cadUsuarioManagerRetorno.logonfalhaevento;
-                                                    cadUsuarioServer.explorerremoto = cadUsuarioManagerRetorno.explorerremoto;
-                                                    cadUsuarioServer.logonfalhaevento = cadUsuarioManagerRetorno.logonfalhaevento;
+                                                    cadUsuarioManagerEditado.senha = cadUsuarioManagerRetorno.senha;
+                                                    cadUsuarioManagerEditado.tipo_adm = cadUsuarioManagerRetorno.tipo_adm;
+                                                    cadUsuarioManagerEditado.habilitado = cadUsuarioManagerRetorno.habilitado;
+                                                    cadUsuarioManagerEditado.oneview_monitor = cadUsuarioManagerRetorno.oneview_monitor;
+                                                    cadUsuarioManagerEditado.anotacao = cadUsuarioManagerRetorno.anotacao;
+                                                    cadUsuarioManagerEditado.dashboard = cadUsuarioManagerRetorno.dashboard;
+                                                    cadUsuarioManagerEditado.processos = cadUsuarioManagerRetorno.processos;
+                                                    cadUsuarioManagerEditado.servicos = cadUsuarioManagerRetorno.servicos;
+                                                    cadUsuarioManagerEditado.reiniciapc = cadUsuarioManagerRetorno.reiniciapc;
+                                                    cadUsuarioManagerEditado.desligapc = cadUsuarioManagerRetorno.desligapc;
+                                                    cadUsuarioManagerEditado.ti = cadUsuarioManagerRetorno.ti;
+                                                    cadUsuarioManagerEditado.explorerremoto = cadUsuarioManagerRetorno.explorerremoto;
+                                                    cadUsuarioManagerEditado.logonfalhaevento = cadUsuarioManagerRetorno.logonfalhaevento;
                                                     break;
                                                 }
                                             }
@@ -1524,7 +1522,7 @@ namespace PrisaZa
         // GetListaCadGrupoBanco:
         private List<CadGrupo> GetListaCadGrupoBanco(int idcadusuario, int idcadcliente)
         {
-            List<CadGrupo> listunidades = new List<CadGrupo>();
+            List<CadGrupo> listaGrupos = new List<CadGrupo>();
             try
             {
                 if (ServiceGlobal.listClienteContrato.ContainsKey(idcadcliente))
@@ -1541,7 +1539,7 @@ namespace PrisaZa
                                 bool blConexao = conexao.conecta(cadClienteContratoServer.database);
                                 if (blConexao)
                                 {
-                                    listunidades = conexao.GetListaCadGrupoDB();
+                                    listaGrupos = conexao.GetListaCadGrupoDB();
                                     if (conexao != null) conexao.fechar_conexao();
                                 }
                             }
@@ -1554,7 +1552,7 @@ namespace PrisaZa
                 Console.WriteLine("Service - GetListaCadGrupoBanco: " + e.Message);
                 ServiceGlobal.listaErrosServiceGlobal.Add("Service GetListaCadGrupoBanco Error: " + e.StackTrace);
             }
-            return listunidades;
+            return listaGrupos;
         }
 
         // UpdateComputadorGrupoDB:
