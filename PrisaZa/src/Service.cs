@@ -151,28 +151,18 @@ namespace PrisaZa
                 if (cadUsuarioManager != null && cadUsuarioManager.idcliente > 0 && ServiceGlobal.listClienteContrato.TryGetValue(cadUsuarioManager.idcliente, out CadClienteContrato contratoCarregado)
                     && contratoCarregado != null && contratoCarregado.listaUsuarioManagerDic.ContainsKey(cadUsuarioManager.id))
                 {
-                    if (ServiceGlobal.listClienteContrato.ContainsKey(cadUsuarioManager.idcliente))
+                    CadUsuarioManager cadUsuarioManagerServer = contratoCarregado.listaUsuarioManagerDic[cadUsuarioManager.id];
+                    if (cadUsuarioManagerServer != null && cadUsuarioManagerServer.id == cadUsuarioManager.id 
+                        && cadUsuarioManagerServer.senha.Equals(cadUsuarioManager.senha)
+                        && cadUsuarioManagerServer.idcliente == cadUsuarioManager.idcliente
+                        && cadUsuarioManagerServer.habilitado)
                     {
-                        CadClienteContrato cadClienteContratoServer = ServiceGlobal.listClienteContrato[cadUsuarioManager.idcliente];
-                        if (cadClienteContratoServer != null)
-                        {
-                            if (cadClienteContratoServer.listaUsuarioManagerDic.ContainsKey(cadUsuarioManager.id))
-                            {
-                                CadUsuarioManager cadUsuarioManagerServer = cadClienteContratoServer.listaUsuarioManagerDic[cadUsuarioManager.id];
-                                if (cadUsuarioManagerServer != null && cadUsuarioManagerServer.id == cadUsuarioManager.id 
-                                    && cadUsuarioManagerServer.senha.Equals(cadUsuarioManager.senha)
-                                    && cadUsuarioManagerServer.idcliente == cadUsuarioManager.idcliente
-                                    && cadUsuarioManagerServer.habilitado)
-                                {
-                                    OperationContext.Current.GetCallbackChannel<IReceiveService>().StartValidaUserADMReturn(cadUsuarioManager);
-                                }
-                                else
-                                {
-                                    cadUsuarioManager = null;
-                                    OperationContext.Current.GetCallbackChannel<IReceiveService>().StartValidaUserADMReturn(cadUsuarioManager);
-                                }
-                            }
-                        }
+                        OperationContext.Current.GetCallbackChannel<IReceiveService>().StartValidaUserADMReturn(cadUsuarioManager);
+                    }
+                    else
+                    {
+                        cadUsuarioManager = null;
+                        OperationContext.Current.GetCallbackChannel<IReceiveService>().StartValidaUserADMReturn(cadUsuarioManager);
                     }
                 }
                 else
@@ -214,7 +204,6 @@ namespace PrisaZa
                         callback.ValidaDadosClienteReturn(cadClienteContratoRetorno);
                         ServiceGlobal.listaErrosService.Add("Service ValidaDadosCliente Cliente não encontrado do Banco de Dados - " + emailcliente);
                     }
-                    if (conexao != null) conexao.fechar_conexao();
                 }
                 else
                 {
@@ -276,7 +265,6 @@ namespace PrisaZa
                                 callback.InsertUsuarioReturn(cadUsuarioServerRetorno);
                                 ServiceGlobal.listaErrosService.Add("Service InsertUsuario Erro: Usuario não Inseriodo do Banco de Dados, dados diferentes! " + cadUsuarioLocal.id + " nome: " + cadUsuarioLocal.nome);
                             }
-                            if (conexao != null) conexao.fechar_conexao();
                         }
                         else
                         {
